@@ -1,0 +1,6 @@
+namespace LanvoRa.Framework
+{
+    class CityViewModel
+    {
+    }
+}

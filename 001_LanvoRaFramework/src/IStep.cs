@@ -1,0 +1,10 @@
+using System;
+
+namespace LanvoRa.Framework
+{
+    public interface IStep
+    {
+        void Execute();
+        event EventHandler Completed;
+  }
+}

@@ -1,0 +1,9 @@
+namespace LanvoRa.TrafficCams.Backend.Services.Location
+{
+    public enum LocationStatus
+    {
+        Initializing,
+        NoData,
+        Ready
+    }
+}

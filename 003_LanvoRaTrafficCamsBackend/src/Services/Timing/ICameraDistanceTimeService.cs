@@ -1,0 +1,7 @@
+namespace LanvoRa.TrafficCams.Backend.Services.Timing
+{
+    public interface ICameraDistanceTimeService
+    {
+        double GetTimeBetweenCameraDistanceUpdates();
+    }
+}
