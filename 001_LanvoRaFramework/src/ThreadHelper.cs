@@ -17,7 +17,12 @@ namespace LanvoRa.Framework
             if (_dispatcher.CheckAccess())
                 action();
             else
+#if SILVERLIGHT
                 _dispatcher.BeginInvoke(action);
+#else
+                // Mono's Dispatcher implements BeginInvoke only in the form that takes the priority first.
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
+#endif
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 
 namespace LanvoRa.Framework
 {
@@ -108,6 +109,21 @@ namespace LanvoRa.Framework
                 return true;
             }
             return false;
+        }
+
+        protected bool SetField<T>(ref T storage, T value, string name)
+        {
+            return SetField(name, ref storage, value);
+        }
+
+        protected bool SetField<T>(Expression<Func<T>> property, ref T storage, T value)
+        {
+            return SetField(((MemberExpression)property.Body).Member.Name, ref storage, value);
+        }
+
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
 
         protected void OnPropertyChanged(string propertyName)

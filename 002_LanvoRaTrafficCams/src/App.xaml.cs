@@ -81,7 +81,7 @@ namespace LanvoRa.TrafficCams
         // This code will not execute when the application is closing
         private void Application_Deactivated(object sender, DeactivatedEventArgs e)
         {
-            MainViewModel.SaveUserSettings(deploying: true);
+            MainViewModel.SaveUserSettings(synchronous: true);
 
             Helpers.Logger.Log("------- Deactivated -------");
         }
@@ -90,7 +90,8 @@ namespace LanvoRa.TrafficCams
         // This code will not execute when the application is deactivated
         private void Application_Closing(object sender, ClosingEventArgs e)
         {
-            MainViewModel.SaveUserSettings(deploying: true);
+            MainViewModel.SaveUserSettings(synchronous: true);
+            MainViewModel.Shutdown();
 
             Helpers.Logger.Log("------- Closing -------");
         }

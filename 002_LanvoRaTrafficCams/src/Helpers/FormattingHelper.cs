@@ -8,7 +8,7 @@ namespace LanvoRa.TrafficCams.Helpers
 {
     public static class FormattingHelper
     {
-        public static string TrimToNull(string s)
+        public static string TrimToNull(this string s)
         {
             // Null stays null, whitespace-only input becomes null, and anything else is trimmed: "
             // a " gives "a".
@@ -23,7 +23,7 @@ namespace LanvoRa.TrafficCams.Helpers
             return s;
         }
 
-        public static string FormatTimeSpan(TimeSpan timeSpan)
+        public static string FormatTimeSpan(this TimeSpan timeSpan)
         {
             // The first unit whose total exceeds 1 wins, rounded to two places: 100 minutes gives
             // "1.67 hours", and exactly 1 gives the bare unit name. Under a minute, zero or

@@ -21,6 +21,7 @@ namespace LanvoRa.TrafficCams.ViewModels {
 		/// </summary>
 		public AuthenticationInfo AuthenticationInfo { get { return _authenticationInfo; } private set { if (SetField("AuthenticationInfo", ref _authenticationInfo, value) && value != null) ExecuteAt(value.ExpirationDate, Update()); } }
 		public Exception Error { get; private set; }
+		public bool IsAuthenticated { get { return AuthenticationInfo != null; } }
 		public new MainViewModel Parent { get { return (MainViewModel)base.Parent; } }
 
 		public AuthenticationViewModel(MainViewModel parent)

@@ -33,7 +33,7 @@ namespace LanvoRa.TrafficCams.ViewModels
             get { return _citiesInfo; }
             private set
             {
-                if (SetField("CitiesInfo", ref _citiesInfo, value))
+                if (SetField("CitiesInfo", ref _citiesInfo, value) && value != null)
                 {
                     LatLong zero = new LatLong(0d, 0d);
 

@@ -80,7 +80,7 @@ namespace LanvoRa.TrafficCams.ViewModels
             if (UserSettings.IsTrackingLocation)
             {
                 _locationService.IsWatching = true;
-                if (_locationService.Status == LocationStatus.Receiving)
+                if (_locationService.Status == LocationStatus.Ready)
                 {
                     _isStartingTracking = true;
                     _isChangingLocationToTrack = true;
@@ -366,9 +366,9 @@ namespace LanvoRa.TrafficCams.ViewModels
                     {
                         case LocationStatus.Initializing:
                             return "gps: initializing";
-                        case LocationStatus.NoSignal:
+                        case LocationStatus.NoData:
                             return "gps: no signal";
-                        case LocationStatus.Receiving:
+                        case LocationStatus.Ready:
                             return "gps: receiving";
                     }
                 }
@@ -413,7 +413,7 @@ namespace LanvoRa.TrafficCams.ViewModels
                         _isStartingTracking = value;
 
                         _locationService.IsWatching = value;
-                        if (value && _locationService.Status == LocationStatus.Receiving)
+                        if (value && _locationService.Status == LocationStatus.Ready)
                         {
                             // If we're isn't waiting for GPS and have a location.
                             _isChangingLocationToTrack = true;

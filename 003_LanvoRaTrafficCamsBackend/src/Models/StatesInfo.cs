@@ -29,7 +29,7 @@ namespace LanvoRa.TrafficCams.Backend.Models
             InitializeExpirationDate(default(StreamingContext));
         }
 
-        [OnDeserialized]
+        [OnDeserializing]
         public void InitializeExpirationDate(StreamingContext context)
         {
             ExpirationDate = DateTime.Now + statesExpirationInterval;

@@ -1,7 +1,4 @@
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Device.Location;
 using LanvoRa.TrafficCams.Backend.Services.Location;
 using System.ComponentModel;
@@ -11,7 +8,7 @@ namespace LanvoRa.TrafficCams.Services.Location
     public abstract class LocationServiceBase : ILocationService, INotifyPropertyChanged
     {
         private bool _isAvailable;
-        private LocationStatus _status = LocationStatus.ValidationInProgress;
+        private LocationStatus _status = LocationStatus.Initializing;
         private LanvoRa.TrafficCams.Backend.Models.LatLong _location;        
         private bool _isWatching;
 

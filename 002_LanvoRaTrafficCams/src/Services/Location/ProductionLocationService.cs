@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 using System.Device.Location;
 using LanvoRa.TrafficCams.Backend.Services.Location;
@@ -34,9 +31,9 @@ namespace LanvoRa.TrafficCams.Services.Location
 
         private void Watcher_StatusChanged(object sender, GeoPositionStatusChangedEventArgs e)
         {
-            Status = e.Status == GeoPositionStatus.Initializing ? LocationStatus.Available
-                : e.Status == GeoPositionStatus.NoData ? LocationStatus.Denied
-                : LocationStatus.ValidationInProgress;
+            Status = e.Status == GeoPositionStatus.Initializing ? LocationStatus.Initializing
+                : e.Status == GeoPositionStatus.Ready ? LocationStatus.Ready
+                : LocationStatus.NoData;
         }
 
         private void Watcher_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)

@@ -1,8 +1,5 @@
 using System.Net.NetworkInformation;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using LanvoRa.TrafficCams.Backend.Services.Timing;
 
 namespace LanvoRa.TrafficCams.Services.Timing

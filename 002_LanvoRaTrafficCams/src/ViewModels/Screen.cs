@@ -1,0 +1,10 @@
+namespace LanvoRa.TrafficCams.ViewModels
+{
+    public enum Screen
+    {
+        Map,
+        Cameras,
+        CameraDetails,
+        Favorites
+    }
+}
