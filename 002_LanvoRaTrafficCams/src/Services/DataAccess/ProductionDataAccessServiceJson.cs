@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
-using System.Windows.Resources;
 using LanvoRa.TrafficCams.Backend.Models;
 using LanvoRa.TrafficCams.Backend.Services.DataAccess;
 using LanvoRa.TrafficCams.Helpers;
@@ -143,6 +142,12 @@ namespace LanvoRa.TrafficCams.Services.DataAccess
 
             // Make request URI
             string requestString = string.Format(CultureInfo.InvariantCulture, serviceAddressFormatString, requestName, version.Major, version.Minor, optionalParameters);
+#if !SILVERLIGHT
+            // Off the phone, the setting TRAFFICCAMS_SERVER (such as "http://127.0.0.1:8080") takes the place of the server's scheme, host and port.
+            string serverAddress = Environment.GetEnvironmentVariable("TRAFFICCAMS_SERVER");
+            if (!string.IsNullOrEmpty(serverAddress))
+                requestString = serverAddress.TrimEnd('/') + new Uri(requestString).PathAndQuery;
+#endif
             Uri requestUri = new Uri(requestString, UriKind.Absolute);
 
             Logger.Log("+++ Data access request: " + requestUri);
@@ -204,6 +209,11 @@ namespace LanvoRa.TrafficCams.Services.DataAccess
             {
                 Logger.Log("+++ Data access response: {0}", exception.Message);
                 reply(default(T), exception);
+            }
+            finally
+            {
+                // Until it is closed, the response holds its connection.
+                stream.Close();
             }
         }
     }
