@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
-using LanvoRa.Framework.Pages;
 using LanvoRa.TrafficCams.ViewModels;
 
 namespace LanvoRa.TrafficCams.Views

@@ -17,7 +17,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using LanvoRa.Framework.Pages;
 using LanvoRa.TrafficCams.ViewModels;
 
 namespace LanvoRa.TrafficCams.Views
