@@ -282,17 +282,14 @@ namespace LanvoRa.TrafficCams.Tests
         [Fact]
         public void TrialAndExpiry()
         {
-            // The store stand-in answers unpaid and the server refuses the trial: the lists show the placeholder.
-            var trial = Start();
-            Assert.True(trial.IsTrialVersion && !trial.IsTrialActive);
-            Assert.False(trial.IsApplicationExpired);
-
-            // The paid version does not ask for a trial; only a test sets it.
-            IoC.ClearInstances();
+            // The store stand-in answers unpaid, and the start test sees the trial refused. The paid
+            // version does not ask the server for a trial; only a test sets it.
+            Logger.Clear();
             var paid = Program.Launch();
             typeof(MainViewModel).GetProperty("IsTrialVersion").SetValue(paid, false);
             Program.WaitWhileLoading(paid);
-            Assert.False(paid.IsTrialVersion && !paid.IsTrialActive);
+            Assert.Contains("GetStates", Logger.Text);
+            Assert.DoesNotContain("GetTrialInfo", Logger.Text);
 
             foreach (var statusCode in new[] { 401, 403 })
             {
