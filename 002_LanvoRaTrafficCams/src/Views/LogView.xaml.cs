@@ -41,6 +41,7 @@ namespace LanvoRa.TrafficCams.Views
         private void ClearLogButton_Click(object sender, RoutedEventArgs e)
         {
             Logger.Clear();
+            logTextBlock.Text = Logger.Text;
         }
     }    
 }
