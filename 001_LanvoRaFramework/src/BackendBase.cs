@@ -30,7 +30,7 @@ namespace LanvoRa.Framework
             ThreadPool.QueueUserWorkItem(state =>
             {
                 var requestType = args[0].GetType();
-                var methodInfo = _methods.Where(x => requestType.IsAssignableFrom(x.GetParameters().First().ParameterType)).First();
+                var methodInfo = _methods.Where(x => x.GetParameters().First().ParameterType.IsAssignableFrom(requestType)).First();
                 methodInfo.Invoke(this, args);
             });
         }

@@ -76,6 +76,10 @@ namespace LanvoRa.Framework
                     commandForButton[button] = newCommand;
                     button.Click -= ButtonBase_Click;
                     button.Click += ButtonBase_Click;
+                    button.Loaded -= ButtonBase_Loaded;
+                    button.Loaded += ButtonBase_Loaded;
+                    button.Unloaded -= ButtonBase_Unloaded;
+                    button.Unloaded += ButtonBase_Unloaded;
                     newCommand.CanExecuteChanged += Command_CanExecuteChanged;
                 }
                 else
@@ -99,6 +103,23 @@ namespace LanvoRa.Framework
                     command.Execute(parameter);
                 }
             }
+        }
+
+        private static void ButtonBase_Loaded(object sender, RoutedEventArgs e)
+        {
+            ButtonBase button = (ButtonBase)sender;
+            ICommand command = GetCommand(button);
+            if (command != null)
+            {
+                commandForButton[button] = command;
+                button.IsEnabled = command.CanExecute(GetCommandParameter(button));
+            }
+        }
+
+        private static void ButtonBase_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // Kept only while shown, so that a closed page can be released.
+            commandForButton.Remove((ButtonBase)sender);
         }
 
         static void Command_CanExecuteChanged(object sender, EventArgs e)

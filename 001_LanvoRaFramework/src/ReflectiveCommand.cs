@@ -69,7 +69,7 @@ namespace LanvoRa.Framework
 
 		private void OnCanExecuteChanged(object sender, EventArgs e)
 		{
-			CanExecuteChanged(sender, e);
+			CanExecuteChanged(this, e);
 		}
 	}
 }

@@ -32,6 +32,25 @@ namespace LanvoRa.TrafficCams.Tests
 
             Assert.Equal(new[] { "A", "B" }, query.Response.Select(f => f.WebId));
             Assert.All(completedOn, thread => Assert.Same(Thread.CurrentThread, thread));
+
+            // A Handle method may take a base type of the step that it answers.
+            IoC.RegisterInstance(typeof(IBackend), new StepNamingBackend());
+            var named = new NamedQuery();
+            new StepEnumerator(new IStep[] { named }).Enumerate();
+            Ui.WaitUntil(() => named.Response != null);
+            Assert.Equal("NamedQuery", named.Response);
+        }
+
+        private sealed class NamedQuery : QueryStep<string>
+        {
+        }
+
+        private sealed class StepNamingBackend : BackendBase
+        {
+            public void Handle(QueryStep<string> query, Action<string> reply)
+            {
+                reply(query.GetType().Name);
+            }
         }
 
         private sealed class Item
@@ -135,12 +154,12 @@ namespace LanvoRa.TrafficCams.Tests
             var target = new CommandTarget();
             var type = typeof(CommandTarget);
             var command = new ReflectiveCommand(target, type.GetMethod("Go"), type.GetMethod("CanGo"), type.GetEvent("CanGoChanged"));
-            int changes = 0;
-            command.CanExecuteChanged += delegate { changes++; };
+            var changedBy = new List<object>();
+            command.CanExecuteChanged += (sender, e) => changedBy.Add(sender);
 
             Assert.False(command.CanExecute(null));
             target.Allow();
-            Assert.Equal(1, changes);
+            Assert.Same(command, changedBy.Single());
             Assert.True(command.CanExecute(null));
 
             command.Execute(null);
