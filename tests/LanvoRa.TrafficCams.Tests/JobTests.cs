@@ -77,6 +77,14 @@ namespace LanvoRa.TrafficCams.Tests
             Assert.Equal(new[] { "CDR-1" }, Favorites(mainViewModel));
             Assert.Equal(new[] { "MLF-1", "MLF-2" }, Cameras(mainViewModel));
             Assert.Equal(new[] { "Cities.json", "Favorites.json", "States.json", "UserSettings.json" }, Directory.GetFiles(Storage).Select(Path.GetFileName).OrderBy(f => f));
+
+            // Legacy favorites that cannot be written as JSON stay in their file.
+            File.Delete(Path.Combine(Storage, "Favorites.json"));
+            Directory.CreateDirectory(Path.Combine(Storage, "Favorites.json"));
+            using (var stream = File.Create(Path.Combine(Storage, "Favorites.dat")))
+                new DataContractSerializer(typeof(IEnumerable<Favorite>)).WriteObject(stream, new List<Favorite> { new Favorite("CDR-1") });
+            IoC.GetInstance<ILocalDataPersistenceService>().MigrateData();
+            Assert.True(File.Exists(Path.Combine(Storage, "Favorites.dat")));
         }
 
         [Fact]

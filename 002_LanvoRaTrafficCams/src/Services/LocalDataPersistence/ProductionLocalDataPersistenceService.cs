@@ -4,7 +4,7 @@
  * default when a file is missing or cannot be parsed, and writes report any failure as false.
  * Legacy data moves in two steps: ReadUserSettings converts the settings file and sets
  * ShouldMigrateLocalData, and MigrateData converts the favorites and then deletes every remaining
- * .dat file.
+ * .dat file. A legacy file whose data could not be written as JSON is kept.
  */
 namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
 {
@@ -51,11 +51,14 @@ namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
             if (clearAllOtherData)
             {
                 Logger.Log("*** PersistUserSettings - Clearing all other data!");
-                foreach (string filename in this._storage.GetFileNames())
+                lock (this._syncLock)
                 {
-                    if (filename != UserSettingsFilename && filename != FavoritesFilename)
+                    foreach (string filename in this._storage.GetFileNames())
                     {
-                        this._storage.DeleteFile(filename);
+                        if (filename != UserSettingsFilename && filename != FavoritesFilename)
+                        {
+                            this._storage.DeleteFile(filename);
+                        }
                     }
                 }
             }
@@ -79,7 +82,12 @@ namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
                 userSettings = this.Read<UserSettings>("UserSettings.dat", SerializationFormat.Xml);
                 if (userSettings != null)
                 {
-                    this.PersistUserSettings(userSettings);
+                    if (!this.PersistUserSettings(userSettings))
+                    {
+                        // Not written: the legacy file stays, to be read again at the next start.
+                        return userSettings;
+                    }
+
                     // The flag is set after persisting, so it is not saved in the new JSON file
                     // unless the settings are persisted again.
                     userSettings.ShouldMigrateLocalData = true;
@@ -146,7 +154,11 @@ namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
 
                     if (favorites != null)
                     {
-                        this.PersistFavorites(favorites);
+                        if (!this.PersistFavorites(favorites))
+                        {
+                            // Not written: the legacy files stay rather than lose the favorites.
+                            return;
+                        }
                     }
                 }
 
