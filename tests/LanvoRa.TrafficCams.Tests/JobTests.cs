@@ -404,6 +404,8 @@ namespace LanvoRa.TrafficCams.Tests
                 Ui.WaitUntil(() => mainViewModel.CitiesViewModel.CitiesInfo == null && mainViewModel.CamerasViewModel.CamerasInfo == null);
                 Assert.True(mainViewModel.IsApplicationExpired);
                 Assert.Empty(Cameras(mainViewModel));
+                Assert.Empty(mainViewModel.CitiesViewModel.CityViewModels);
+                Assert.Empty(mainViewModel.StatesCollectionViewSource.View.Cast<StateViewModel>());
             }
         }
 

@@ -33,11 +33,12 @@ namespace LanvoRa.TrafficCams.ViewModels
             get { return _citiesInfo; }
             private set
             {
-                if (SetField("CitiesInfo", ref _citiesInfo, value) && value != null)
+                if (SetField("CitiesInfo", ref _citiesInfo, value))
                 {
                     LatLong zero = new LatLong(0d, 0d);
 
-                    var cities = value.Cities
+                    // Without info, as when the application has expired, every city is removed.
+                    var cities = (value != null ? value.Cities : new City[0])
                         .Where(c => c.Location != zero && c.StateCode != "U");
 
                     var newCities = new List<CityViewModel>();
@@ -55,7 +56,8 @@ namespace LanvoRa.TrafficCams.ViewModels
 
                     Parent.ModifyCitiesInStates(newCities, removedCities);
 
-                    ExecuteAt(value.ExpirationDate, Update());
+                    if (value != null)
+                        ExecuteAt(value.ExpirationDate, Update());
                 }
             }
         }
