@@ -961,11 +961,12 @@ namespace LanvoRa.TrafficCams.ViewModels
                     CamerasCollectionViewSource.Filter -= CamerasCollectionViewSource_Filter;
                 }
                 // Updated the filter.
-                else if (CamerasCollectionViewSource.View != null)
+                else
                 {
                     _actualFilterText = newFilter;
 
-                    CamerasCollectionViewSource.View.Refresh();
+                    if (CamerasCollectionViewSource.View != null)
+                        CamerasCollectionViewSource.View.Refresh();
                 }
 
                 UpdateEmptyCamerasListMessage();
