@@ -365,6 +365,7 @@ namespace LanvoRa.TrafficCams.Controls
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     ClearPushpins();
+                    AddPushpins(0, Places);
                     break;
             }
         }
@@ -469,6 +470,11 @@ namespace LanvoRa.TrafficCams.Controls
                 if (notifyPropertyChanged != null)
                 {
                     notifyPropertyChanged.PropertyChanged -= Place_PropertyChanged;
+                }
+
+                if (_pushpinDetails != null && _pushpinDetails.Pushpin == element)
+                {
+                    HidePushpinDetails();
                 }
 
                 element.MouseLeftButtonDown -= Pushpin_MouseLeftButtonDown;

@@ -117,6 +117,13 @@ namespace LanvoRa.TrafficCams.Controls
         
         private void RefreshingImage_Loaded(object sender, RoutedEventArgs e)
         {
+            if (_isTimedOut)
+            {
+                // Back on the page, a timed-out image loads again.
+                _firstLoadTime = null;
+                LoadImage(UriSource);
+            }
+
             _isTimedOut = false;
             VisualStateManager.GoToState(this, "Normal", false);
         }

@@ -50,6 +50,9 @@ namespace LanvoRa.TrafficCams.Views
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
+            // Back from the privacy statement's browser, the page is usable again.
+            this.IsEnabled = true;
+
             // On an expired app the handlers are never attached, so both controls do nothing when
             // clicked.
             if (!this.MainViewModel.IsApplicationExpired)
