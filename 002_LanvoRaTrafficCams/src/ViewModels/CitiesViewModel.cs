@@ -57,7 +57,9 @@ namespace LanvoRa.TrafficCams.ViewModels
                     Parent.ModifyCitiesInStates(newCities, removedCities);
 
                     if (value != null)
+                    {
                         ExecuteAt(value.ExpirationDate, Update());
+                    }
                 }
             }
         }
