@@ -97,10 +97,10 @@ namespace LanvoRa.TrafficCams.ViewModels
             if (Favorites.Count > 0)
             {
                 var ids = Favorites.Select(f => f.WebId);
-                var q2 = new CamerasByIdServerQuery(ids);
-                yield return q2;
-                FavoritesError = q2.Response.Error;                
-                if (q2.Response.Cameras != null) foreach (var c in q2.Response.Cameras)
+                var camerasByIdQuery = new CamerasByIdServerQuery(ids);
+                yield return camerasByIdQuery;
+                FavoritesError = camerasByIdQuery.Response.Error;                
+                if (camerasByIdQuery.Response.Cameras != null) foreach (var c in camerasByIdQuery.Response.Cameras)
                 {
                     var cameraViewModel = CameraViewModels.FirstOrDefault(cvm => cvm.Camera.WebId == c.WebId) ?? new CameraViewModel(this, c);
                     cameraViewModel.IsFavorite = true;
@@ -208,8 +208,8 @@ namespace LanvoRa.TrafficCams.ViewModels
                 
                 if (i < FavoriteCameraViewModels.Count)
                 {
-                    var q = FavoriteCameraViewModels[i];
-                    if (f.WebId == q.Camera.WebId)
+                    var favoriteCameraViewModel = FavoriteCameraViewModels[i];
+                    if (f.WebId == favoriteCameraViewModel.Camera.WebId)
                         i++;
                 }
             }

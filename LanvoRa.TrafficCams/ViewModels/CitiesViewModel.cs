@@ -41,8 +41,8 @@ namespace LanvoRa.TrafficCams.ViewModels
                     var cities = (value != null ? value.Cities : new City[0])
                         .Where(c => c.Location != zero && c.StateCode != "U");
 
-                    var newCities = new List<CityViewModel>();
                     var removedCities = new List<CityViewModel>();
+                    var newCities = new List<CityViewModel>();
 
                     UpdateViewModelList(
                         cities,
@@ -51,10 +51,10 @@ namespace LanvoRa.TrafficCams.ViewModels
                         (item1, item2) => item2.City = item1,
                         (item1, item2) => item2.City == item1,
                         item => new CityViewModel(this, item),
-                        newCities,
-                        removedCities);
+                        removedCities,
+                        newCities);
 
-                    Parent.ModifyCitiesInStates(newCities, removedCities);
+                    Parent.ModifyCitiesInStates(removedCities, newCities);
 
                     if (value != null)
                     {

@@ -84,10 +84,10 @@ namespace LanvoRa.TrafficCams.Views
 
         private void ClearCacheButton_Click(object sender, RoutedEventArgs e)
         {
-            var persistanceService = IoC.GetInstance<ILocalDataPersistenceService>();
+            var persistenceService = IoC.GetInstance<ILocalDataPersistenceService>();
             // The settings are rewritten in the same call that deletes the other files, so the
             // user's settings survive the clear.
-            persistanceService.PersistUserSettings(this.MainViewModel.UserSettings, true);
+            persistenceService.PersistUserSettings(this.MainViewModel.UserSettings, true);
         }
     }
 }
