@@ -137,11 +137,11 @@ namespace LanvoRa.Framework
         }
 
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.RegisterAttached(
-            "CommandParameter", typeof(object), typeof(CommandBinder), new PropertyMetadata((PropertyChangedCallback)null));
+            "CommandParameter", typeof(object), typeof(CommandBinder), new PropertyMetadata(null));
 
         public static object GetCommandParameter(DependencyObject obj)
         {
-            return (object)obj.GetValue(CommandParameterProperty);
+            return obj.GetValue(CommandParameterProperty);
         }
 
         public static void SetCommandParameter(DependencyObject obj, object value)

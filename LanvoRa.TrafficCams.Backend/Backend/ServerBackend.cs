@@ -23,23 +23,17 @@ namespace LanvoRa.TrafficCams.Backend.Backend
 
         public void Handle(CitiesLocalQuery citiesLocalQuery, Action<CitiesInfo> reply)
         {
-            var reply2 = localDataPersistenceService.ReadCities();
-
-            reply(reply2);
+            reply(localDataPersistenceService.ReadCities());
         }
 
         public void Handle(StatesLocalQuery statesLocalQuery, Action<StatesInfo> reply)
         {
-            var reply2 = localDataPersistenceService.ReadStates();
-
-            reply(reply2);
+            reply(localDataPersistenceService.ReadStates());
         }
 
         public void Handle(FavoritesLocalQuery favoritesLocalQuery, Action<IEnumerable<Favorite>> reply)
         {
-            var reply2 = localDataPersistenceService.ReadFavorites();
-
-            reply(reply2);
+            reply(localDataPersistenceService.ReadFavorites());
         }
 
         public void Handle(MigrateDataCommand migrateDataCommand, Action reply)

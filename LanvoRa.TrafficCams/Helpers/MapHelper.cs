@@ -34,8 +34,7 @@ namespace LanvoRa.TrafficCams.Helpers
             // A zero-size rectangle at the point turns Intersects into a point-in-rectangle test.
             var pointRect = new LocationRect(location, 0, 0);
 
-            var ret = locationRect.Intersects(pointRect);
-            return ret;
+            return locationRect.Intersects(pointRect);
         }
 
         public static double DistanceInMiles(GeoCoordinate coordinate1, GeoCoordinate coordinate2)

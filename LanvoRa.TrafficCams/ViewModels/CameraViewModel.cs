@@ -18,13 +18,13 @@ using Microsoft.Phone.Controls.Maps;
 namespace LanvoRa.TrafficCams.ViewModels
 {
 	/// <summary>
-	/// The ViewModel for <see cref="CameraViewModel"/>
+	/// The ViewModel for one camera
 	/// </summary>
 	public class CameraViewModel : ViewModelBase, IPlace
 	{
 		#region Private fields
 
-		private LanvoRa.TrafficCams.Backend.Models.Camera _camera;
+		private Camera _camera;
 		private bool _isFavorite;
 		private bool _isChecked;
 		private double? _distance;
@@ -36,7 +36,7 @@ namespace LanvoRa.TrafficCams.ViewModels
 		/// <summary>
 		/// Gets or sets the camera.
 		/// </summary>
-		public LanvoRa.TrafficCams.Backend.Models.Camera Camera
+		public Camera Camera
 		{
 			get { return _camera; }
 			set
@@ -194,8 +194,7 @@ namespace LanvoRa.TrafficCams.ViewModels
 		{
             get
             {
-                var latLong = Camera.Location;
-                return latLong.Latitude + (0.25 * Camera.Location.Longitude);
+                return Camera.Location.Latitude + (0.25 * Camera.Location.Longitude);
             }
 		}
 

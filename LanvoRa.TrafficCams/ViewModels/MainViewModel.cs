@@ -404,7 +404,7 @@ namespace LanvoRa.TrafficCams.ViewModels
                     {
                         var handler = NeedAccessToLocation;
                         if (handler != null)
-                            handler(this, System.EventArgs.Empty);
+                            handler(this, EventArgs.Empty);
                     }
                     else
                     {
@@ -415,7 +415,7 @@ namespace LanvoRa.TrafficCams.ViewModels
                         _locationService.IsWatching = value;
                         if (value && _locationService.Status == LocationStatus.Ready)
                         {
-                            // If we're isn't waiting for GPS and have a location.
+                            // If we aren't waiting for GPS and have a location.
                             _isChangingLocationToTrack = true;
                             GoToLocation(_locationService.Location, isLoading: _isStartingTracking);
                             _isChangingLocationToTrack = false;
@@ -469,9 +469,8 @@ namespace LanvoRa.TrafficCams.ViewModels
             get { return UserSettings.CurrentMapLocation.ToGeoCoordinate(); }
             set 
             {
-                var newLocation = value.ToLatLong();
                 _isStartingTracking = false;
-                GoToLocation(newLocation, isLoading: false); 
+                GoToLocation(value.ToLatLong(), isLoading: false); 
             }
         }
 
@@ -835,7 +834,7 @@ namespace LanvoRa.TrafficCams.ViewModels
                 case "Location":
                     OnPropertyChanged("Location");
                     
-                    // If we're trakcing location,
+                    // If we're tracking location,
                     if (UserSettings.IsTrackingLocation)
                     {
                         // And the user hasn't moved the map recently.

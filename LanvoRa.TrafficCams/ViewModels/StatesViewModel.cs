@@ -112,8 +112,7 @@ namespace LanvoRa.TrafficCams.ViewModels
             }
             else
             {
-                ApplicationExpiredException applicationExpiredException = statesInfo.Error as ApplicationExpiredException;
-                if (applicationExpiredException != null)
+                if (statesInfo.Error is ApplicationExpiredException)
                 {
                     this.Error = statesInfo.Error;
                     this.StatesInfo = null;

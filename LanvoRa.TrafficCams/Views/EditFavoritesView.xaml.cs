@@ -154,7 +154,7 @@ namespace LanvoRa.TrafficCams.Views
         // For IMutablePage.
         public System.Windows.UIElement MutableContent
         {
-            get { return (System.Windows.UIElement)base.Content; }
+            get { return base.Content; }
             set { base.Content = value; }
         }
     }

@@ -123,9 +123,7 @@ namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
         public CitiesInfo ReadCities()
         {
             Logger.Log("*** ReadCities");
-            var citiesInfo = this.Read<CitiesInfo>(CitiesFilename);
-
-            return citiesInfo;
+            return this.Read<CitiesInfo>(CitiesFilename);
         }
 
         public bool PersistStates(StatesInfo statesInfo)
@@ -137,8 +135,7 @@ namespace LanvoRa.TrafficCams.Services.LocalDataPersistence
         public StatesInfo ReadStates()
         {
             Logger.Log("*** ReadStates");
-            var statesInfo = this.Read<StatesInfo>(StatesFilename);
-            return statesInfo;
+            return this.Read<StatesInfo>(StatesFilename);
         }
 
         public void MigrateData()
