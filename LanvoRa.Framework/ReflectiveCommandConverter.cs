@@ -5,9 +5,6 @@ using System.Reflection;
 
 using System.ComponentModel;
 using System.Globalization;
-# if SILVERLIGHT
-# else 
-# endif
 
 namespace LanvoRa.Framework
 {

@@ -395,7 +395,7 @@ namespace LanvoRa.TrafficCams.Controls
             Point pushpinOrigin = PushpinOrigin;
             bool isDisabled = place.IsDisabled;
 
-            System.Windows.Media.TranslateTransform transform = new System.Windows.Media.TranslateTransform();
+            TranslateTransform transform = new TranslateTransform();
 
             Rectangle pushpinElement = new Rectangle
             {
@@ -520,7 +520,7 @@ namespace LanvoRa.TrafficCams.Controls
                 {
                     foreach (FrameworkElement pushpinElement in Children.OfType<FrameworkElement>())
                     {
-                        System.Windows.Media.TranslateTransform transform = pushpinElement.RenderTransform as System.Windows.Media.TranslateTransform;
+                        TranslateTransform transform = pushpinElement.RenderTransform as TranslateTransform;
                         if (transform != null)
                         {
                             Point logicalPoint = GetLogicalPoint(pushpinElement);
@@ -548,7 +548,7 @@ namespace LanvoRa.TrafficCams.Controls
                     FlatMapMode mapMode = Map.Mode as FlatMapMode;
                     if (mapMode != null)
                     {
-                        System.Windows.Media.TranslateTransform transform = pushpinElement.RenderTransform as System.Windows.Media.TranslateTransform;
+                        TranslateTransform transform = pushpinElement.RenderTransform as TranslateTransform;
                         if (transform != null)
                         {
                             Point logicalPoint = mapMode.LocationToLogicalPoint(new GeoCoordinate[] { place.Location }).First();

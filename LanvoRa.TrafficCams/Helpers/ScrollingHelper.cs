@@ -59,12 +59,12 @@ namespace LanvoRa.TrafficCams.Helpers
 
         private static void LongListSelector_ScrollingStarted(object sender, System.EventArgs e)
         {
-            Helpers.LowProfileImageLoader.DeferDownloads();
+            LowProfileImageLoader.DeferDownloads();
         }
 
         private static void LongListSelector_ScrollingCompleted(object sender, System.EventArgs e)
         {
-            Helpers.LowProfileImageLoader.ResumeDownloads();
+            LowProfileImageLoader.ResumeDownloads();
         }
     }
 }

@@ -54,7 +54,7 @@ namespace LanvoRa.TrafficCams.ViewModels
             State = state;
         }
 
-        #endregion // Constuctor
+        #endregion // Constructor
 
         #region InsertInOrder()
 
@@ -118,7 +118,7 @@ namespace LanvoRa.TrafficCams.ViewModels
             City = city;
         }
 
-        #endregion // Constuctor
+        #endregion // Constructor
 
         #endregion // Methods
     }
