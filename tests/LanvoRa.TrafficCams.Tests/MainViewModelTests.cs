@@ -16,9 +16,9 @@ using Xunit;
 
 namespace LanvoRa.TrafficCams.Tests
 {
-    public class JobTests : AppTest
+    public class MainViewModelTests : AppTest
     {
-        public JobTests()
+        public MainViewModelTests()
         {
             StartServer();
         }
